@@ -219,6 +219,7 @@ namespace NastavitveZaTS
 
             if (hdr.rcode != 0) //server reported an error
             {
+                m_last_error = hdr.rcode;
                 return address;
             }
 
@@ -253,7 +254,7 @@ namespace NastavitveZaTS
                     address.Expiration = DateTime.Now.AddSeconds(ttl);
                     address.IP = a;
                 }
-                start += datalen;
+                start += 10 + datalen;
             }
             return address;
         }

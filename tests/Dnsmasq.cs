@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace NastavitveZaTS.Tests
+{
+    /// <summary>
+    /// The real dnsmasq, in the foreground, from dnsmasq.conf; one for all the tests
+    /// </summary>
+    public class Dnsmasq : IDisposable
+    {
+        private Process m_process;
+
+        public Dnsmasq()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("/usr/sbin/dnsmasq");
+            info.ArgumentList.Add("--keep-in-foreground");
+            info.ArgumentList.Add("--conf-file=" + Path.Combine(AppContext.BaseDirectory, "dnsmasq.conf"));
+            info.RedirectStandardError = true;
+            m_process = Process.Start(info);
+
+            String line = "";
+            String said;
+            while ((said = m_process.StandardError.ReadLine()) != null)
+            {
+                if (said.Contains("started"))   //it says so once it listens
+                    return;
+                line = said;
+            }
+            throw new InvalidOperationException("dnsmasq did not start: " + line);
+        }
+
+        public void Dispose()
+        {
+            m_process.Kill();
+            m_process.WaitForExit();
+        }
+    }
+}
