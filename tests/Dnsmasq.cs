@@ -19,15 +19,15 @@ namespace NastavitveZaTS.Tests
             info.RedirectStandardError = true;
             m_process = Process.Start(info);
 
-            String line = "";
-            String said;
-            while ((said = m_process.StandardError.ReadLine()) != null)
+            String last_line = "";
+            String line;
+            while ((line = m_process.StandardError.ReadLine()) != null)
             {
-                if (said.Contains("started"))   //it says so once it listens
+                if (line.Contains("started"))   //it says so once it listens
                     return;
-                line = said;
+                last_line = line;
             }
-            throw new InvalidOperationException("dnsmasq did not start: " + line);
+            throw new InvalidOperationException("dnsmasq did not start: " + last_line);
         }
 
         public void Dispose()
