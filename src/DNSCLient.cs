@@ -129,7 +129,7 @@ namespace NastavitveZaTS
                     DNSIpAddress tmp = getFromServer(host, dns_server);
                     m_cache[host].Expiration = tmp.Expiration;
                     if (tmp.IP != IPAddress.None)
-                        return tmp.IP;
+                        m_cache[host].IP = tmp.IP;
                     return m_cache[host].IP;
                 }
             }
@@ -198,6 +198,7 @@ namespace NastavitveZaTS
             try
             {
                 data = m_UdpClient.Receive(ref ep);
+                return parseResponse(data, host, (ushort)(m_id - 1));  //the id that was sent, m_id is already the next one
             }
             catch
             {
@@ -206,8 +207,6 @@ namespace NastavitveZaTS
                 m_UdpClient = null;
                 return new DNSIpAddress(IPAddress.None, DateTime.MinValue);
             }
-
-            return parseResponse(data, host, m_id);
         }
 
         private DNSIpAddress parseResponse(byte[] msg, string question, ushort id)
@@ -215,6 +214,8 @@ namespace NastavitveZaTS
             IPAddress a = IPAddress.None;
             DNSHeader hdr = new DNSHeader();
             parseHeader(msg, hdr);
+            if (hdr.id != id) //not the answer to our query
+                throw new ProtocolViolationException("DNS answer ID does not match the query");
             DNSIpAddress address = new DNSIpAddress(a, DateTime.MinValue);
 
             if (hdr.rcode != 0) //server reported an error
@@ -248,7 +249,7 @@ namespace NastavitveZaTS
                 uint ttl = (((uint)msg[start + 4]) << 24) | (((uint)msg[start + 5]) << 16) | (((uint)msg[start + 6]) << 8) | ((uint)msg[start + 7]);
                 ushort datalen = (ushort)((msg[start + 8] << 8) | msg[start + 9]);
 
-                if (type == 1 && qclass == 1 && i == matching_request_index)	//A and class = IN
+                if (type == 1 && qclass == 1 && address.IP == IPAddress.None)	//first A and class = IN
                 {
                     IPAddress.TryParse(ParseRData(msg, start + 10, datalen), out a);
                     address.Expiration = DateTime.Now.AddSeconds(ttl);
@@ -302,6 +303,8 @@ namespace NastavitveZaTS
             if (isPointer(msg[start]))
             {
                 int offset = getPtrOffset(msg, start);
+                if (offset >= start) //a pointer points back, else it could loop
+                    throw new ProtocolViolationException("DNS name pointer does not point back");
                 retVal = parseName(msg, ref offset, msg.Length); //nomatter if it's ref, the value is discardded
                 start += 2; //pointer is two characters
                 is_ptr = true;

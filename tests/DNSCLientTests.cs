@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Threading;
 using Xunit;
@@ -18,6 +19,7 @@ namespace NastavitveZaTS.Tests
         {
             Assert.Equal(IPAddress.Parse("192.0.2.1"), m_client.Resolve("alpha.example.test", DNS_SERVER, BIND));
             Assert.Equal(IPAddress.Parse("192.0.2.2"), m_client.Resolve("beta.example.test", DNS_SERVER, BIND));
+            Assert.Equal(IPAddress.Parse("192.0.2.1"), m_client.Resolve("alias.example.test", DNS_SERVER, BIND));   //CNAME first
         }
 
         [Fact]
@@ -37,6 +39,16 @@ namespace NastavitveZaTS.Tests
 
             Thread.Sleep(1100);
             Assert.Equal(expected, m_client.Resolve("short.example.test", NO_SERVER, BIND));
+
+            String hosts = Path.Combine(Dnsmasq.HOSTS_DIR, "moved");   //TTL of 1 s, local-ttl
+            File.WriteAllText(hosts, "192.0.2.4 moved.example.test\n");
+            Thread.Sleep(100);
+            Assert.Equal(IPAddress.Parse("192.0.2.4"), m_client.Resolve("moved.example.test", DNS_SERVER, BIND));
+
+            File.WriteAllText(hosts, "192.0.2.5 moved.example.test\n");
+            Thread.Sleep(1100);
+            Assert.Equal(IPAddress.Parse("192.0.2.5"), m_client.Resolve("moved.example.test", DNS_SERVER, BIND));
+            Assert.Equal(IPAddress.Parse("192.0.2.5"), m_client.Resolve("moved.example.test", DNS_SERVER, BIND));
         }
 
         [Fact]

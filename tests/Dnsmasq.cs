@@ -9,13 +9,17 @@ namespace NastavitveZaTS.Tests
     /// </summary>
     public class Dnsmasq : IDisposable
     {
+        public static readonly String HOSTS_DIR = Path.Combine(AppContext.BaseDirectory, "hosts.d");   //read again when a file changes
+
         private Process m_process;
 
         public Dnsmasq()
         {
+            Directory.CreateDirectory(HOSTS_DIR);
             ProcessStartInfo info = new ProcessStartInfo("/usr/sbin/dnsmasq");
             info.ArgumentList.Add("--keep-in-foreground");
             info.ArgumentList.Add("--conf-file=" + Path.Combine(AppContext.BaseDirectory, "dnsmasq.conf"));
+            info.ArgumentList.Add("--hostsdir=" + HOSTS_DIR);
             info.RedirectStandardError = true;
             m_process = Process.Start(info);
 
