@@ -143,8 +143,6 @@ namespace NastavitveZaTS
 
         private DNSIpAddress getFromServer(String host, IPAddress dns_server)
         {
-            DateTime time = DateTime.Now;
-
             Byte[] id_bytes = BitConverter.GetBytes(m_id);
             if (BitConverter.IsLittleEndian)
             {
