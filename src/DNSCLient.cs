@@ -263,10 +263,10 @@ namespace NastavitveZaTS
         {
             hdr.id = (ushort)(((msg[0] & 0xFF) << 8) | msg[1]);
             hdr.opcode = (Byte)((msg[2] & 0x60) >> 6);
-            hdr.authorotive = Convert.ToBoolean((Byte)((msg[2] & 0x04) >> 2));
-            hdr.truncated = Convert.ToBoolean((Byte)((msg[2] & 0x02) >> 1));
+            hdr.authorotive = Convert.ToBoolean((msg[2] & 0x04) >> 2);
+            hdr.truncated = Convert.ToBoolean((msg[2] & 0x02) >> 1);
             hdr.recursion_desired = (Byte)(msg[2] & 0x01);
-            hdr.recursion_available = Convert.ToBoolean((Byte)((msg[3] & 0x80) >> 7));
+            hdr.recursion_available = Convert.ToBoolean((msg[3] & 0x80) >> 7);
             hdr.z = (Byte)((msg[3] & 0x70) >> 4);
             hdr.rcode = (Byte)(msg[3] & 0x0F);
             hdr.questions = (ushort)(((msg[4] & 0xFF) << 8) | msg[5]);
