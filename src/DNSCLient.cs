@@ -230,7 +230,7 @@ namespace NastavitveZaTS
                 string name = parseName(msg, ref start, msg.Length);	        //domain name in first
                 ushort type = (ushort)((msg[start] << 8) | msg[start + 1]);
                 ushort qclass = (ushort)((msg[start + 2] << 8) | msg[start + 3]);
-                start += 4;
+                start += Q_TYPE_LEN + Q_CLASS_LEN;
 
                 if (name == question && type == 1 && qclass == 1)	//basically we only accept A records
                 {
